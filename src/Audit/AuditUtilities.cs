@@ -7,7 +7,6 @@ using BMS.ServicesWrapper.BMService;
 
 using BMS.Utils;
 using BMS.DataContracts;
-using BMS.VistaIntegration.Utilities;
 using BMS.VistaWorker2.Writer.Exceptions;
 using BMS.VistaIntegration.Data;
 using BMS.VistaIntegration.Operations;

@@ -356,7 +356,7 @@ namespace BMS.VistaIntegration.Commands
           var jobLogs = operation != null ? operation.Parameters.ToDictionary(p => p, p => MakeJobLog(p, site, scheduler, data.SessionFactory.RetrievalMethod)) : null;
           Logger.LogError(string.Format("Run on scheduler task exception for {0}:\n{1}", GetSchedulerInfo(data, scheduler), e));
           if (jobLogs != null)
-            jobLogs.Values.Where(s => s.Status == JobStatus.InProgress).ForEach(j => OnJobLogFailed(site, j, e));
+            jobLogs.Values.Where(s => s.Status == JobStatus.Running).ForEach(j => OnJobLogFailed(site, j, e));
         }
       }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using BMS.VistaWorker2.Writer;
 using BMS.Schedulers;
 using BMS.Utils;
-using BMS.VistaIntegration.Data.Implementation.EntryData;
 using BMS.VistaWorker2.Writer.Implementation.Concrete;
 namespace BMS.VistaIntegration.Operations.Concrete.EntryProcessors
 {

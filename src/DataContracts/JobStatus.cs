@@ -1,0 +1,10 @@
+namespace BMS.DataContracts
+{
+    public enum JobStatus
+    {
+        Running,
+        Completed,
+        PartialComplete,
+        Failed
+    }
+}

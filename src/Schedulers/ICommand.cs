@@ -1,0 +1,7 @@
+namespace BMS.Schedulers
+{
+    public interface ICommand
+    {
+        void Run(Scheduler scheduler);
+    }
+}

@@ -1,0 +1,8 @@
+namespace BMS.Utils
+{
+    public enum JobLaunchType
+    {
+        FromScheduler,
+        ManualReRun
+    }
+}
