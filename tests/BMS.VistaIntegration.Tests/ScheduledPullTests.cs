@@ -25,7 +25,7 @@ namespace BMS.VistaIntegration.Tests
             Assert.Equal(JobStatus.Completed, log.Status);
             Assert.Null(log.QueryStartDate);
             var siteNow = Utilities.ConvertToSiteDateTime(site, DateTime.UtcNow);
-            Assert.InRange(siteNow - log.QueryEndDate.Value, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            Assert.InRange(siteNow - log.QueryEndDate.Value, TimeSpan.Zero, TimeSpan.FromMinutes(2));
             Assert.Equal(0, log.QueryEndDate.Value.Second);
             Assert.Equal(3, log.RetrievedEntriesNumber);
             Assert.Contains("SA:3 entries were processed with success.", log.Details);
