@@ -65,6 +65,12 @@ namespace BMS.VistaIntegration.Commands
 
                   var runTaskId = type + "_" + schedulerData.Site.Id;
 
+                  var task =
+                      new Task(() =>
+                                   {
+                                       StartRunSchedulerTask(_schedulerData, scheduler);
+                                   });
+
                   // Check if there is job that is already running
                   lock (_syncLock)
                   {
@@ -72,19 +78,10 @@ namespace BMS.VistaIntegration.Commands
                       // than queued.
                       if (runningTasks.ContainsKey(runTaskId) && runningTasks[runTaskId] != null && !runningTasks[runTaskId].IsCompleted)
                           continue;
-                  }
 
-                  var task =
-                      new Task(() =>
-                                   {
-                                       StartRunSchedulerTask(_schedulerData, scheduler);
-                                   });
-
-                  // Previous operation is not running
-                  lock (_syncLock)
-                  {
-                      // The entry is registered before the task is handed to the operation
-                      // manager, so a tick that overlaps this one sees it as running.
+                      // Previous operation is not running. The entry is registered in the same lock
+                      // as the check and before the task is handed to the operation manager, so a
+                      // tick that overlaps this one sees it as running.
                       runningTasks[runTaskId] = task;
                   }
 
@@ -203,9 +200,7 @@ namespace BMS.VistaIntegration.Commands
                           }
 
                           var vistaOperations = VistaOperationsCache.Instance.Get(site.Id);
-                          // First throws when the site has no cached entry for this type, and the
-                          // outer catch then only logs it, so the failure is never audited.
-                          var vistaOperation = vistaOperations.First(s => s.DataType == jobLog.RetrievedDataType);
+                          var vistaOperation = vistaOperations.FirstOrDefault(s => s.DataType == jobLog.RetrievedDataType);
 
                           // Below the limit the counter is incremented; once it reaches the limit
                           // it stops growing and every further matching failure sends an email.
@@ -266,7 +261,7 @@ namespace BMS.VistaIntegration.Commands
                       }
 
                       var vistaOperations = VistaOperationsCache.Instance.Get(site.Id);
-                      var vistaOperation = vistaOperations.First(s => s.DataType == eventArgs.Parameter.Type);
+                      var vistaOperation = vistaOperations.FirstOrDefault(s => s.DataType == eventArgs.Parameter.Type);
 
                       // The counter is capped at the configured limit, so with a limit of 10 it
                       // stops at 10 and later failures leave it unchanged.
@@ -299,7 +294,7 @@ namespace BMS.VistaIntegration.Commands
               }
 
               var vistaOperations = VistaOperationsCache.Instance.Get(site.Id);
-              var vistaOperation = vistaOperations.First(s => s.DataType == eventArgs.Parameter.Type);
+              var vistaOperation = vistaOperations.FirstOrDefault(s => s.DataType == eventArgs.Parameter.Type);
 
               if (vistaOperation != null && vistaOperation.CounterFailed >= maxFailedCount)
               {
@@ -421,7 +416,7 @@ namespace BMS.VistaIntegration.Commands
       private SchedulerData[] data;
       private Dictionary<string, Task> runningTasks;
 
-        private static object _syncLock;
+        private object _syncLock;
 
         #endregion
     }
