@@ -45,21 +45,21 @@ namespace BMS.VistaIntegration.Operations.Concrete.EntryProcessors
         {
             var singleEntryProcessorList = new List<IEntryProcessor>();
             var logs = new List<VistaIntegrationLog>();
-            ListEntryProcessor<ScheduledAdmission> allEntqities = null;
+            ListEntryProcessor<ScheduledAdmission> allEntities = null;
             // A manual rerun queries from the start date only. Other launch types query the
             // start-to-end range.
             if (Parameter.JobLaunchType == JobLaunchType.ManualReRun)
-                allEntqities = GetEntitiesProcessor(() => Query.GetScheduledAdmissions(Parameter.StartDateParam),
+                allEntities = GetEntitiesProcessor(() => Query.GetScheduledAdmissions(Parameter.StartDateParam),
                     null, null);
             else
-                allEntqities = GetEntitiesProcessor(() => Query.GetScheduledAdmissions(Parameter.StartDateParam, Parameter.EndDateParam),
+                allEntities = GetEntitiesProcessor(() => Query.GetScheduledAdmissions(Parameter.StartDateParam, Parameter.EndDateParam),
                     null, null);
             // One log entry per fetched admission, keyed by IEN under file "SA".
-            allEntqities.Entries.ForEach(i => 
+            allEntities.Entries.ForEach(i => 
                 {
                     logs.Add(new VistaIntegrationLog { File = "SA", Ien = i.IEN });
                 });
-            singleEntryProcessorList.Add(allEntqities);
+            singleEntryProcessorList.Add(allEntities);
             // The checker is built from the full fetched set and the current site's name. Every
             // processor in the list shares it.
             LogChecker = new HashSetLogChecker(logs,WriterManager.Site.Name);
