@@ -64,8 +64,7 @@ namespace BMS.VistaIntegration.Audit
 
             if (addJob)
             {
-                int id = BMSFactory.BedManagerOperationsClientWindows.AddLogEntry(jobLog);
-                jobLog.Id = id;
+                jobLog.Id = BMSFactory.BedManagerOperationsClientWindows.AddLogEntry(jobLog);
             }
             else
                 BMSFactory.BedManagerOperationsClientWindows.UpdateLogEntry(jobLog);

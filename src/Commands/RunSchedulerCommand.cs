@@ -225,8 +225,7 @@ namespace BMS.VistaIntegration.Commands
           }
           catch (Exception ex)
           {
-            var msg = string.Format("Exception on update log faild for jobid {0} :\n{1}", jobLog.Id, ex);
-            Logger.LogError(msg);
+            Logger.LogError(string.Format("Exception on update log faild for jobid {0} :\n{1}", jobLog.Id, ex));
           }
       }
 
